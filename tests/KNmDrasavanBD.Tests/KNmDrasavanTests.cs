@@ -105,6 +105,8 @@ namespace KNmDrasavanBD.Tests
             int registros;
             object parametros = DBNull.Value;
             Assert.Equal(new object[] { "Fila 1" }, kn.AS_GetRecords("Reconectar", -1, out registros, 0, "", ref parametros, ref owner));
+            servidor.Stop();
+            Assert.Contains("localhost:" + servidor.Port, Assert.Throws<COMException>(() => kn.AS_GetRecords("Reconectar", -1, out registros, 0, "", ref parametros, ref owner)).Message);
         }
 
         [Fact]
@@ -132,7 +134,7 @@ namespace KNmDrasavanBD.Tests
             Assert.Equal("El usuario no es valido", error);
             servidor.Stop();
             kn.Set_Appserver("localhost", servidor.Port.ToString());
-            Assert.Equal(0, Login("ana", out datos, out error));
+            Assert.Equal(1, Login("ana", out datos, out error));
             Assert.Contains("localhost:" + servidor.Port, error);
         }
 

@@ -380,14 +380,14 @@ namespace KNmDrasavanBD
                 p_data_out = 0;
                 p_txtError = ce.Message;
 
-                return 0;
+                return 1;
             }
             catch (TimeoutException ce)
             {
                 p_data_out = 0;
                 p_txtError = ce.Message;
 
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
