@@ -14,7 +14,7 @@ namespace KNmDrasavanEjemplo
             string error;
             int resultado = kn.ProgramLogin(new object[] { args.Length > 2 ? args[2] : "" }, out datos, out error);
             Console.WriteLine("ProgramLogin: " + resultado + " " + error);
-            if (resultado == 0 && error == "")
+            if (resultado == 0)
             {
                 int errores;
                 int registros;
