@@ -13,7 +13,7 @@ namespace KNmDrasavanBD
     [Guid("DA58B323-D38B-4ADC-937C-BDC5F906149E")]
     public interface IKNmDrasavan
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         int ProgramLogin(object p_data_in
                         , out object p_data_out
@@ -54,13 +54,13 @@ namespace KNmDrasavanBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         #endregion
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -71,12 +71,12 @@ namespace KNmDrasavanBD
 
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
-            com = new ServiceWrapper<IKNmDrasavanWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmDrasavanWCF>(servidor, puerto).Channel;
         }
 
         #region implementacion de la interfaz IAppServer
