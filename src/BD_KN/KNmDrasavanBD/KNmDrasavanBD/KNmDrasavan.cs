@@ -48,7 +48,7 @@ namespace KNmDrasavanBD
     {
         // COMPONENTE QUE MANEJA EL SERVIDOR WCF
         private IKNmDrasavanWCF com = null;
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #region parametros de inicializacion
         private object g_data_in = null;
@@ -223,7 +223,7 @@ namespace KNmDrasavanBD
                 return com.AS_DataRequest(ProviderName, dat);
             }
             catch (TimeoutException e) {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -254,7 +254,7 @@ namespace KNmDrasavanBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -282,7 +282,7 @@ namespace KNmDrasavanBD
             }
 
             catch (TimeoutException e) {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -316,7 +316,7 @@ namespace KNmDrasavanBD
 
 
             catch (TimeoutException e) {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
 
 
@@ -345,7 +345,7 @@ namespace KNmDrasavanBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -433,11 +433,11 @@ namespace KNmDrasavanBD
 
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + Message);
+                throw new COMException(ce.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -460,11 +460,11 @@ namespace KNmDrasavanBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -484,11 +484,11 @@ namespace KNmDrasavanBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -521,11 +521,11 @@ namespace KNmDrasavanBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -550,11 +550,11 @@ namespace KNmDrasavanBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -578,11 +578,11 @@ namespace KNmDrasavanBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
 
             catch (Exception e)
