@@ -540,9 +540,7 @@ namespace KNmDrasavanBD
             {
                 object[] dat = (object[])pDataIN;
 
-                int result = com.GenerarRMT(dat);
-
-                return result;
+                return com.GenerarRMT(dat);
             }
             catch (FaultException fault)
             {
